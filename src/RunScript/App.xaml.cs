@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace RunScript
+{
+    public partial class App : Application
+    {
+    }
+}
