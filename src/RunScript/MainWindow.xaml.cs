@@ -327,6 +327,11 @@ namespace RunScript
                 _thr.Join();
         }
 
+        private void btnFechar_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
+
         private void btnTesteConexao_Click(object sender, RoutedEventArgs e)
         {
             using (SqlConnection cnn = new SqlConnection())
