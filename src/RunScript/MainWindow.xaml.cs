@@ -90,7 +90,7 @@ namespace RunScript
 
         private void ExecutarScripts()
         {
-            IList<string> ArquivosNomes = (IList<string>)lvwScripts.ItemsSource;
+            IList<string> ArquivosNomes = (IList<string>)this.Dispatcher.Invoke(() => lvwScripts.ItemsSource);
 
             // An open failure here is only reported. The command loop reopens the connection when
             // it is Closed, and a failure there is logged against the file.
@@ -275,7 +275,7 @@ namespace RunScript
 
         private void ValidarListaScripts()
         {
-            var _files = (IList<string>)lvwScripts.ItemsSource;
+            var _files = (IList<string>)this.Dispatcher.Invoke(() => lvwScripts.ItemsSource);
             foreach (string filename in _files)
             {
                 try
