@@ -63,13 +63,15 @@ namespace RunScript
             }
             // Files run in ordinal path order, not in the order they were picked.
             _listanome = _listanome.OrderBy(x => x).ToList();
-            lvwScripts.ItemsSource = _listanome;
+            if (result == true)
+                lvwScripts.ItemsSource = _listanome;
         }
 
         private void btnExecutarScripts_Click(object sender, RoutedEventArgs e)
         {
             _scriptModel.LogErros.Clear();
             _scriptModel.QueryExecutadas = 0;
+            _scriptModel.QtdeArquivosExecutados = 0;
             _shouldStop = false;
             // The cast assumes ItemsSource holds the list set by btnAbrirScripts_Click or null.
             IList<string> _listanome = (IList<string>)lvwScripts.ItemsSource;
@@ -132,32 +134,29 @@ namespace RunScript
                                 }
                                 else if (txt.Contains("--") && !txt.StartsWith("--"))
                                 {
-                                    var arrString = txt.Split('-');
-                                    txt = txt.Substring(0, arrString[0].Count());
+                                    txt = txt.Substring(0, txt.IndexOf("--"));
                                 }
 
-                                if (!txt.StartsWith("--") && !isComments && !string.IsNullOrEmpty(txt))
+                                if (!txt.StartsWith("--") && !isComments && !string.IsNullOrEmpty(txt) && txt.Trim() != "GO")
                                 {
                                     sb.Append(txt.Trim());
                                     sb.AppendLine();
                                 }
 
-                                if (txt.StartsWith("*/"))
+                                if (txt.Contains("*/"))
                                     isComments = false;
                             }
                             // Example: "INSERT A;\r\nSELECT 1;\r\n" becomes "INSERT A;$SELECT
                             // 1;$". Splitting on '$' gives "INSERT A;", "SELECT 1;" and a trailing
-                            // empty piece. A '$' inside the script also splits it, which is what
-                            // btnValidar_Click checks for.
+                            // empty piece, which is dropped. A '$' inside the script also splits it,
+                            // which is what btnValidar_Click checks for.
                             string text = sb.ToString();
-                            // The order matters. Statement ends are marked first, then GO lines
-                            // and the remaining line breaks become spaces, so each statement runs
-                            // as one line.
-                            string s3 = text.Replace(";\r\n", _Fim_Com_CharSeparador).Replace("; ", _Fim_Com_CharSeparador).Replace("GO\r\n", " ").Replace("\r\n", " ");
-                            IList<string> arraycomandos = s3.Split(_scriptModel.CharBreakText);
+                            // The order matters. Statement ends are marked first, then the
+                            // remaining line breaks become spaces, so each statement runs as one
+                            // line. GO lines were left out while reading.
+                            string s3 = text.Replace(";\r\n", _Fim_Com_CharSeparador).Replace("; ", _Fim_Com_CharSeparador).Replace("\r\n", " ");
+                            IList<string> arraycomandos = s3.Split(_scriptModel.CharBreakText).Where(c => !string.IsNullOrWhiteSpace(c)).ToList();
 
-                            // The count includes any trailing empty piece, so the value can stay
-                            // below the max.
                             _scriptModel.ProgressFileMax = arraycomandos.Count;
 
                             foreach (string comando in arraycomandos)
@@ -321,10 +320,12 @@ namespace RunScript
 
         private void btnAbort_Click(object sender, RoutedEventArgs e)
         {
-            // Join blocks the UI until the worker sees the flag at its next check.
+            // The UI waits until the worker sees the flag at its next check, and meanwhile runs the
+            // worker's pending Dispatcher calls, so that neither waits on the other.
             _shouldStop = true;
             if (_thr != null)
-                _thr.Join();
+                while (!_thr.Join(50))
+                    this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background, EmptyDelegate);
         }
 
         private void btnFechar_Click(object sender, RoutedEventArgs e)

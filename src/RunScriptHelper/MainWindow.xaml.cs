@@ -58,8 +58,10 @@ namespace runscript
                     Thread.CurrentThread.Join(500);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // The script did not start: the user is told before the helper closes.
+                this.Dispatcher.Invoke(() => { MessageBox.Show(ex.Message); });
             }
             finally
             {
