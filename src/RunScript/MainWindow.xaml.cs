@@ -60,11 +60,10 @@ namespace RunScript
                                         "it may be corrupt.\n\nReported error: " + ex.Message);
                     }
                 }
-            }
-            // Files run in ordinal path order, not in the order they were picked.
-            _listanome = _listanome.OrderBy(x => x).ToList();
-            if (result == true)
+                // Files run in ordinal path order, not in the order they were picked.
+                _listanome = _listanome.OrderBy(x => x).ToList();
                 lvwScripts.ItemsSource = _listanome;
+            }
         }
 
         private void btnExecutarScripts_Click(object sender, RoutedEventArgs e)
