@@ -153,8 +153,8 @@ namespace RunScript
                             // The order matters. Statement ends are marked first, then the
                             // remaining line breaks become spaces, so each statement runs as one
                             // line. GO lines were left out while reading.
-                            string s3 = text.Replace(";\r\n", _Fim_Com_CharSeparador).Replace("; ", _Fim_Com_CharSeparador).Replace("\r\n", " ");
-                            IList<string> arraycomandos = s3.Split(_scriptModel.CharBreakText).Where(c => !string.IsNullOrWhiteSpace(c)).ToList();
+                            string textoSeparado = text.Replace(";\r\n", _Fim_Com_CharSeparador).Replace("; ", _Fim_Com_CharSeparador).Replace("\r\n", " ");
+                            IList<string> arraycomandos = textoSeparado.Split(_scriptModel.CharBreakText).Where(c => !string.IsNullOrWhiteSpace(c)).ToList();
 
                             _scriptModel.ProgressFileMax = arraycomandos.Count;
 
@@ -278,15 +278,14 @@ namespace RunScript
             {
                 try
                 {
-                    string txt = string.Empty;
                     using (StreamReader sr = new StreamReader(filename))
                     {
                         //verifica se o caractere é valido
                         var conteudo = sr.ReadToEnd();
                         // Any occurrence of the separator marks the file invalid, because
                         // execution would split a statement there.
-                        var arraytexto = conteudo.Contains(_scriptModel.CharBreakText);
-                        if (arraytexto)
+                        var contemSeparador = conteudo.Contains(_scriptModel.CharBreakText);
+                        if (contemSeparador)
                         {
                             ErroVM erro = new ErroVM
                             {
